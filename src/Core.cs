@@ -212,12 +212,13 @@ namespace _7DaysToDie_ExtraMod
         {
             base.OnSceneWasLoaded(buildIndex, sceneName);
             LoggerInstance.Msg($"Scene {sceneName}[{buildIndex}] was loaded!");
-            // The flag makes this log run only on the first load of the scene named "SceneGame" in
-            // a session.
+            // The flag makes this log, and the version label check, run only on the first load of
+            // the scene named "SceneGame" in a session.
             if (sceneName == "SceneGame" && !firstMainMenuLoad)
             {
                 firstMainMenuLoad = true;
                 Dbug.Log("First Main Menu Load");
+                MelonCoroutines.Start(LateMenuLoad());
             }
         }
 

@@ -177,6 +177,7 @@ namespace _7DaysToDie_ExtraMod
                     if (get)
                     {
                         Core.logger.Msg($"Crawler Found : {rslt}");
+                        str.Add(rslt);
                         // Sleeps on the calling thread for 50 ms after every hit.
                         System.Threading.Thread.Sleep(50);
                     }

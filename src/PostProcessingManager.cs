@@ -17,6 +17,7 @@ namespace _7DaysToDie_ExtraMod
             pp.priority = 500f;
 
             var vol = pp.profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+            vol.AddSettings(SSR());
         }
 
         public static PostProcessEffectSettings SSR()
