@@ -162,7 +162,8 @@ public static class Program
 
     static void Frames(float seconds, params KeyCode[] held)
     {
-        for (int frame = 0; frame < Math.Round(seconds / FrameTime); frame++)
+        // Frame time adds up in floats, as the mod's timers do, so that "hold 5" reaches 5 s.
+        for (float time = 0; time < seconds; time += FrameTime)
         {
             MelonHost.Frame(FrameTime, held);
         }
