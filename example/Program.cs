@@ -146,10 +146,11 @@ public static class Program
     static void Receive(string[] words)
     {
         Type type = NetPackageManager.knownPackageTypes[words[1]];
-        ParameterInfo[] parameters = type.GetMethod("Setup").GetParameters();
+        MethodInfo setup = type.GetMethod("Setup");
+        ParameterInfo[] parameters = setup.GetParameters();
         object[] args = parameters.Select((p, i) => Convert.ChangeType(
             i == parameters.Length - 1 ? string.Join(" ", words.Skip(i + 2)) : words[i + 2], p.ParameterType)).ToArray();
-        ConnectionManager.Instance.SendPackage((NetPackage)type.GetMethod("Setup").Invoke(Activator.CreateInstance(type), args));
+        ConnectionManager.Instance.SendPackage((NetPackage)setup.Invoke(Activator.CreateInstance(type), args));
     }
 
     static void PrintPackages(Assembly mod)

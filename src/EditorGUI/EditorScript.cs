@@ -30,13 +30,13 @@ namespace _7DaysToDie_ExtraMod.EditorGUI
 
             foreach ((string name, Color color) in Core.Colors)
             {
-                CreateButton(holder, name, () => ForEachEntity(entity =>
+                CreateButton(holder, name, () => SendToEachEntity(entity =>
                     new NetPackageEntityColor().Setup(entity.entityId, color.r, color.g, color.b, color.a, true)));
             }
             CreateSpacer(holder, 10);
             foreach ((string name, Func<float, EntityModifier> preset) in Presets)
             {
-                CreateButton(holder, name, () => ForEachEntity(entity =>
+                CreateButton(holder, name, () => SendToEachEntity(entity =>
                 {
                     // Each entity gets the preset from its own maximum health.
                     EntityModifier modifier = preset(entity.Stats.Health.Max);
@@ -49,7 +49,7 @@ namespace _7DaysToDie_ExtraMod.EditorGUI
         /// <summary>
         /// Sends the package made for each living entity that is not a player.
         /// </summary>
-        private static void ForEachEntity(Func<EntityAlive, NetPackage> package)
+        private static void SendToEachEntity(Func<EntityAlive, NetPackage> package)
         {
             foreach (Entity entity in Utils.GetWorld().Entities.list.ToArray())
             {
