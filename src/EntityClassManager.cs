@@ -55,7 +55,7 @@ namespace _7DaysToDie_ExtraMod
         public void Apply(int entityID)
         {
             // The id is resolved through the current world. A missing id, or an entity that is not
-            // an EntityAlive, becomes null through the as cast.
+            // an EntityAlive, becomes null through the as cast, and nothing is applied.
             Apply(Utils.GetWorld().GetEntity(entityID) as EntityAlive);
         }
 
@@ -65,6 +65,10 @@ namespace _7DaysToDie_ExtraMod
         /// </summary>
         public void Apply(EntityAlive entity)
         {
+            if (entity == null)
+            {
+                return;
+            }
             Utils.SetSpeed(entity, speed, speedAggro, speedAggroMax);
             entity.SetScale(scale);
             Utils.SetHealth(entity, health);

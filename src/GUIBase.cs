@@ -121,7 +121,7 @@ namespace _7DaysToDie_ExtraMod
             var tr = txtobj.AddComponent<RectTransform>();
             if (fill)
             {
-                tr.sizeDelta = parent.GetComponent<RectTransform>().sizeDelta;
+                tr.sizeDelta = new Vector2(0, 0);
                 tr.anchorMin = new Vector2(0, 0);
                 tr.anchorMax = new Vector2(1, 1);
             }

@@ -17,7 +17,7 @@ namespace _7DaysToDie_ExtraMod
         {
             try
             {
-                var melon = MelonMod.RegisteredMelons.First(x => x.Info.Name == "7DaysToDie-Updater");
+                var melon = MelonMod.RegisteredMelons.FirstOrDefault(x => x.Info.Name == "7DaysToDie-Updater");
                 if (melon != null)
                 {
                     melon.Unregister();
@@ -43,9 +43,19 @@ namespace _7DaysToDie_ExtraMod
 
             using (var client = new WebClient())
             {
-                client.DownloadFileCompleted += (sender, _) =>
+                client.DownloadFileCompleted += (sender, x) =>
                 {
+                    if (x.Error != null)
+                    {
+                        Core.logger.Error(x.Error);
+                        return;
+                    }
+
                     Core.logger.Msg("Downloaded file, unzipping...");
+                    if (Directory.Exists("./Mods/_7DaysToDie_ExtraModTMP"))
+                    {
+                        Directory.Delete("./Mods/_7DaysToDie_ExtraModTMP", true);
+                    }
                     System.IO.Compression.ZipFile.ExtractToDirectory("./Mods/_7DaysToDie_ExtraMod.zip", "./Mods/_7DaysToDie_ExtraModTMP");
                     Core.logger.Msg("Deleting zip...");
                     File.Delete("./Mods/_7DaysToDie_ExtraMod.zip");
@@ -65,6 +75,9 @@ namespace _7DaysToDie_ExtraMod
                     }
                     
                     Directory.Delete("./Mods/_7DaysToDie_ExtraModTMP", true);
+
+                    Core.logger.Msg("\n\n\n\n\n\n\n\n\n\n\n");
+                    Core.logger.Msg("Please restart game!");
                 };
 
                 client.DownloadProgressChanged += (sender, x) =>
@@ -76,9 +89,6 @@ namespace _7DaysToDie_ExtraMod
                 };
 
                 client.DownloadFileAsync(new Uri(updaterPath), "./Mods/_7DaysToDie_ExtraMod.zip");
-                
-                Core.logger.Msg("\n\n\n\n\n\n\n\n\n\n\n");
-                Core.logger.Msg("Please restart game!");
             }
 
             

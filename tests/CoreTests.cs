@@ -160,6 +160,9 @@ namespace Tests
                 Assert.Contains("Update cancled!", log.ToString());
                 Assert.Contains(MelonMod.RegisteredMelons, m => m.Info.Name == "7DaysToDie-Updater");
 
+                // A temp folder left over from an earlier run does not stop the update.
+                Directory.CreateDirectory("Mods/_7DaysToDie_ExtraModTMP/modrepo-main");
+                File.WriteAllText("Mods/_7DaysToDie_ExtraModTMP/modrepo-main/_7DaysToDie_Updater.dll", "old updater");
                 key = ConsoleKey.Y;
                 Frames(1);
                 Frames(5, 1f, KeyCode.Insert);
@@ -172,6 +175,23 @@ namespace Tests
                 }
                 Assert.Equal("new updater", File.ReadAllText("Plugins/_7DaysToDie_Updater.dll"));
                 Assert.Empty(Directory.GetFileSystemEntries("Mods"));
+
+                // A failed download is logged, and nothing is unzipped.
+                AccessTools.Field(typeof(Core).Assembly.GetType("_7DaysToDie_ExtraMod.MiniUpdater"), "updaterPath").SetValue(null, new Uri(zip + ".missing").AbsoluteUri);
+                int logged = log.ToString().Length;
+                Frames(1);
+                Frames(5, 1f, KeyCode.Insert);
+                deadline = DateTime.Now.AddSeconds(20);
+                string after = "";
+                while (!after.Contains("[Error]") && DateTime.Now < deadline)
+                {
+                    System.Threading.Thread.Sleep(20);
+                    lock (Console.Out)
+                    {
+                        after = log.ToString().Substring(logged);
+                    }
+                }
+                Assert.Contains("Could not find file", after);
             }
             finally
             {
