@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 
 using _7DaysToDie_ExtraMod;
 using _7DaysToDie_ExtraMod.NetPackages;
@@ -148,7 +149,8 @@ namespace Tests
             {
                 writer.Write("new updater");
             }
-            AccessTools.Field(typeof(Core).Assembly.GetType("_7DaysToDie_ExtraMod.MiniUpdater"), "updaterPath").SetValue(null, new Uri(zip).AbsoluteUri);
+            FieldInfo updaterPath = AccessTools.Field(typeof(Core).Assembly.GetType("_7DaysToDie_ExtraMod.MiniUpdater"), "updaterPath");
+            updaterPath.SetValue(null, new Uri(zip).AbsoluteUri);
             var harmony = new Harmony("tests.console");
             harmony.Patch(AccessTools.Method(typeof(Console), nameof(Console.ReadKey), Type.EmptyTypes), new HarmonyMethod(typeof(CoreTests), nameof(ReadKey)));
             string workingDirectory = Environment.CurrentDirectory;
@@ -168,35 +170,40 @@ namespace Tests
                 Frames(5, 1f, KeyCode.Insert);
                 Assert.DoesNotContain(MelonMod.RegisteredMelons, m => m.Info.Name == "7DaysToDie-Updater");
                 // The download runs on its own; it is done when the extracted folder is gone.
-                DateTime deadline = DateTime.Now.AddSeconds(20);
-                while (!(File.Exists("Plugins/_7DaysToDie_Updater.dll") && Directory.GetFileSystemEntries("Mods").Length == 0) && DateTime.Now < deadline)
-                {
-                    System.Threading.Thread.Sleep(20);
-                }
+                WaitFor(() => File.Exists("Plugins/_7DaysToDie_Updater.dll") && Directory.GetFileSystemEntries("Mods").Length == 0);
                 Assert.Equal("new updater", File.ReadAllText("Plugins/_7DaysToDie_Updater.dll"));
                 Assert.Empty(Directory.GetFileSystemEntries("Mods"));
 
                 // A failed download is logged, and nothing is unzipped.
-                AccessTools.Field(typeof(Core).Assembly.GetType("_7DaysToDie_ExtraMod.MiniUpdater"), "updaterPath").SetValue(null, new Uri(zip + ".missing").AbsoluteUri);
+                updaterPath.SetValue(null, new Uri(zip + ".missing").AbsoluteUri);
                 int logged = log.ToString().Length;
                 Frames(1);
                 Frames(5, 1f, KeyCode.Insert);
-                deadline = DateTime.Now.AddSeconds(20);
                 string after = "";
-                while (!after.Contains("[Error]") && DateTime.Now < deadline)
+                WaitFor(() =>
                 {
-                    System.Threading.Thread.Sleep(20);
+                    // The handler logs on another thread, through the console's lock.
                     lock (Console.Out)
                     {
                         after = log.ToString().Substring(logged);
                     }
-                }
+                    return after.Contains("[Error]");
+                });
                 Assert.Contains("Could not find file", after);
             }
             finally
             {
                 Environment.CurrentDirectory = workingDirectory;
                 harmony.UnpatchAll("tests.console");
+            }
+
+            static void WaitFor(Func<bool> done)
+            {
+                DateTime deadline = DateTime.Now.AddSeconds(20);
+                while (!done() && DateTime.Now < deadline)
+                {
+                    System.Threading.Thread.Sleep(20);
+                }
             }
         }
 
