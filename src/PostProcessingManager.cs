@@ -11,29 +11,29 @@ namespace _7DaysToDie_ExtraMod
             
             Object.DontDestroyOnLoad(go);
 
-            var pp = go.AddComponent<PostProcessVolume>();
-            pp.isGlobal = true;
-            pp.weight = 1f;
-            pp.priority = 500f;
+            var volume = go.AddComponent<PostProcessVolume>();
+            volume.isGlobal = true;
+            volume.weight = 1f;
+            volume.priority = 500f;
 
-            var vol = pp.profile = ScriptableObject.CreateInstance<PostProcessProfile>();
-            vol.AddSettings(SSR());
+            var profile = volume.profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+            profile.AddSettings(SSR());
         }
 
         public static PostProcessEffectSettings SSR()
         {
-            var tmp = ScriptableObject.CreateInstance<ScreenSpaceReflections>();
+            var reflections = ScriptableObject.CreateInstance<ScreenSpaceReflections>();
 
-            tmp.preset.value = ScreenSpaceReflectionPreset.Ultra;
-            tmp.maximumIterationCount.value = 4096;
-            tmp.resolution.value = ScreenSpaceReflectionResolution.FullSize;
-            tmp.thickness.value = 1;
-            tmp.maximumMarchDistance.value = 100;
-            tmp.distanceFade.value = 0.5f;
-            tmp.vignette.value = 0.15f;
-            tmp.enabled.value = true;
-            tmp.active = true;
-            return tmp;
+            reflections.preset.value = ScreenSpaceReflectionPreset.Ultra;
+            reflections.maximumIterationCount.value = 4096;
+            reflections.resolution.value = ScreenSpaceReflectionResolution.FullSize;
+            reflections.thickness.value = 1;
+            reflections.maximumMarchDistance.value = 100;
+            reflections.distanceFade.value = 0.5f;
+            reflections.vignette.value = 0.15f;
+            reflections.enabled.value = true;
+            reflections.active = true;
+            return reflections;
         }
     }
 }
