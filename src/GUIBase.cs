@@ -99,15 +99,15 @@ namespace _7DaysToDie_ExtraMod
         /// </summary>
         public GameObject CreatePanel(Transform parent, string name, Vector2 scale)
         {
-            var panelTransform = new GameObject(name);
-            panelTransform.AddComponent<RectTransform>();
-            panelTransform.AddComponent<Image>();
-            panelTransform.transform.SetParent(parent);
-            var _panel = panelTransform.GetComponent<RectTransform>();
-            _panel.sizeDelta = scale * 0.8f;
-            _panel.anchoredPosition = new Vector2(0,0);
-            _panel.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.86f);
-            return panelTransform;
+            var panelObject = new GameObject(name);
+            panelObject.AddComponent<RectTransform>();
+            panelObject.AddComponent<Image>();
+            panelObject.transform.SetParent(parent);
+            var panelRect = panelObject.GetComponent<RectTransform>();
+            panelRect.sizeDelta = scale * 0.8f;
+            panelRect.anchoredPosition = new Vector2(0,0);
+            panelRect.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.86f);
+            return panelObject;
         }
 
         /// <summary>
@@ -166,11 +166,10 @@ namespace _7DaysToDie_ExtraMod
             var btn = btnobj.AddComponent<Button>();
             btnobj.transform.SetParent(parent);
 
-            Action<Button, Text> click = onClick;
-            var tex = CreateText(btnobj.transform, text, Color.black, true);
+            var label = CreateText(btnobj.transform, text, Color.black, true);
             // The listener passes both the button and its label, so a callback can, for example,
             // change the label's text after a click.
-            btn.onClick.AddListener(() => { click(btn, tex);  });
+            btn.onClick.AddListener(() => { onClick(btn, label);  });
         }
 
         public void CreateSpacer(Transform parent, float size)
