@@ -232,7 +232,7 @@ namespace _7DaysToDie_ExtraMod
                 Transform healthbar;
                 do
                 {
-                    healthbar = HealthbarSystem.GetHeadTransform(__instance, out var f).Find("Healthbar");
+                    healthbar = HealthbarSystem.GetHeadTransform(__instance, out _).Find("Healthbar");
 
                     if (healthbar != null)
                     {
@@ -251,8 +251,8 @@ namespace _7DaysToDie_ExtraMod
                 }
 
                 // Size the health value object to the health percent
-                var healthPercent = (float)__instance.Health / (float)__instance.Stats.Health.Max;
-                valueObject.GetComponent<RectTransform>().sizeDelta = new Vector2((float)(HBWidth * healthPercent), HBHeight);
+                var healthPercent = __instance.Health / __instance.Stats.Health.Max;
+                valueObject.GetComponent<RectTransform>().sizeDelta = new Vector2(HBWidth * healthPercent, HBHeight);
                 valueObject.GetComponent<RectTransform>().localPosition = new Vector2((HBWidth * healthPercent - HBWidth) / 2, 0);
                 valueObject.GetChild(0).GetComponent<Text>().text = __instance.Health.ToString("0") + " / " + __instance.Stats.Health.Max.ToString("0");
             }
@@ -276,7 +276,7 @@ namespace _7DaysToDie_ExtraMod
                 {
                     if (!__instance.IsSleeping)
                     {
-                        var healthbar = HealthbarSystem.GetHeadTransform(__instance, out var f).Find("Healthbar");
+                        var healthbar = HealthbarSystem.GetHeadTransform(__instance, out _).Find("Healthbar");
                         healthbar.gameObject.SetActive(true);
                     }
                 }
