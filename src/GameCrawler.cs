@@ -35,9 +35,9 @@ namespace _7DaysToDie_ExtraMod
 
         public List<string> CreateCrawler()
         {
-            List<string> str = new List<string>();
-            StartCrawling(0, ref str);
-            return str;
+            List<string> paths = new List<string>();
+            StartCrawling(0, ref paths);
+            return paths;
         }
 
         public int a;
@@ -70,12 +70,12 @@ namespace _7DaysToDie_ExtraMod
             }
         }
 
-        public bool StartCrawling(int reitteration, ref List<string> str)
+        public bool StartCrawling(int reitteration, ref List<string> paths)
         {
-            var tmp = Resources.LoadAll(goal);
+            var assets = Resources.LoadAll(goal);
             // A path that loads nothing returns false right away, so the search only goes deeper
             // under paths that hold assets.
-            if (tmp == null || tmp.Length == 0)
+            if (assets == null || assets.Length == 0)
             {
                 return false;
             } 
@@ -172,12 +172,12 @@ namespace _7DaysToDie_ExtraMod
                     // Recurses with a new crawler on the longer path. Each accepted name therefore
                     // starts a full sub-search, which finishes quickly when that path loads
                     // nothing.
-                    bool get = new GameCrawler<T>(rslt).StartCrawling(reitteration + 1, ref str);
+                    bool hasAssets = new GameCrawler<T>(rslt).StartCrawling(reitteration + 1, ref paths);
 
-                    if (get)
+                    if (hasAssets)
                     {
                         Core.logger.Msg($"Crawler Found : {rslt}");
-                        str.Add(rslt);
+                        paths.Add(rslt);
                         // Sleeps on the calling thread for 50 ms after every hit.
                         System.Threading.Thread.Sleep(50);
                     }
