@@ -125,18 +125,18 @@ namespace _7DaysToDie_ExtraMod
         /// Registers T under its simple type name by invoking Dictionary.Add(string, Type). A
         /// duplicate name makes Add throw, and the exception arrives wrapped by MethodInfo.Invoke.
         /// </summary>
-        public static void AddPackage<T>(MethodInfo method, object field)
+        public static void AddPackage<T>(MethodInfo method, object dictionary)
         {
-            method.Invoke(field, new object[2] { typeof(T).Name, typeof(T) });
+            method.Invoke(dictionary, new object[2] { typeof(T).Name, typeof(T) });
         }
 
         /// <summary>
         /// Removes by simple type name. Dictionary.Remove returns false rather than throwing when
         /// the name is absent.
         /// </summary>
-        public static void RemPackage<T>(MethodInfo method, object field)
+        public static void RemPackage<T>(MethodInfo method, object dictionary)
         {
-            method.Invoke(field, new object[1] { typeof(T).Name });
+            method.Invoke(dictionary, new object[1] { typeof(T).Name });
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace _7DaysToDie_ExtraMod
                 int rand = UnityEngine.Random.Range(0, gameEvents.Count);
 
                 int cur = 0;
-                foreach (var i in gameEvents)
+                foreach (var sequence in gameEvents)
                 {
                     if (cur != rand)
                     {
@@ -399,12 +399,12 @@ namespace _7DaysToDie_ExtraMod
                     }
 
                     // MUST BE A "BUFF" EVENT
-                    if (i.Key.ToLower().StartsWith("buff") == false) { retry = true; break; }
+                    if (sequence.Key.ToLower().StartsWith("buff") == false) { retry = true; break; }
 
 
-                    if (i.Key.ToLower().EndsWith("_complete")) { retry = true; break; }
+                    if (sequence.Key.ToLower().EndsWith("_complete")) { retry = true; break; }
 
-                    if (filteredBuffs.Contains(i.Key.ToLower()) == true)
+                    if (filteredBuffs.Contains(sequence.Key.ToLower()) == true)
                     {
                         retry = true;
                         break;
@@ -412,12 +412,12 @@ namespace _7DaysToDie_ExtraMod
                     
 
 
-                    Debug.Log($"Playing sequence {rand}, {i.Key}");
+                    Debug.Log($"Playing sequence {rand}, {sequence.Key}");
 
                     // The local player is both the target and the invoker. FindObjectOfType
                     // returns null when the scene has no EntityPlayerLocal.
                     EntityPlayerLocal epl = GameObject.FindObjectOfType<EntityPlayerLocal>();
-                    GameEventManager.Current.HandleAction(actionName: i.Value.Name, _player: epl, _invokingEntity: epl);
+                    GameEventManager.Current.HandleAction(actionName: sequence.Value.Name, _player: epl, _invokingEntity: epl);
 
                     break;
                 }
