@@ -110,7 +110,6 @@ namespace _7DaysToDie_ExtraMod
         public static void DebugPackage(string type, NetPackage package)
         {
             if (!Utils.IsDebug) return;
-            string prefix = "";
             Type packageType = package.GetType();
 
             // High-frequency types such as position updates, chunks, time, weather and audio are
@@ -134,10 +133,9 @@ namespace _7DaysToDie_ExtraMod
                 }
             }
 
-            prefix = $"{prefix}{type} " +
+            DebugItem($"{type} " +
                 $"{package.GetLength()} " +
-                $"{packageType}";
-            DebugItem(prefix);
+                $"{packageType}");
         }
 
         [HarmonyPatch(typeof(EntityAlive), "OnAddedToWorld", new Type[] { })]
